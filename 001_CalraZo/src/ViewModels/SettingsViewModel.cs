@@ -22,7 +22,7 @@ public class SettingsViewModel : BaseViewModel
     [
         new ProtocolOption
         {
-            Protocol = VpnProtocolEnum.Ikev2,
+            Protocol = VpnProtocolEnum.IKEv2,
             Name = "IKEv2 / EAP",
             Description = "Native platform VPN. Fast, stable and built into Android and iOS. Best for everyday use.",
             IsAvailable = true,
@@ -30,7 +30,7 @@ public class SettingsViewModel : BaseViewModel
         },
         new ProtocolOption
         {
-            Protocol = VpnProtocolEnum.Vless,
+            Protocol = VpnProtocolEnum.VLess,
             Name = "VLESS (Xray)",
             Description = "Lightweight proxy protocol powered by Xray-core. Great for restricted networks and DPI bypass.",
             IsAvailable = true,
