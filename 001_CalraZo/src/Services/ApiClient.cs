@@ -9,9 +9,10 @@ public class ApiClient
 {
     /// <summary>
     /// The trailing slash is needed so that relative endpoints are appended under /v1/ and do not
-    /// replace it.
+    /// replace it. The environment variable CALRAZO_API_URL, when set, points it elsewhere.
     /// </summary>
-    private const string BaseUrl = "https://api.vpnservice.example/v1/";
+    private static readonly string BaseUrl =
+        Environment.GetEnvironmentVariable("CALRAZO_API_URL") ?? "https://api.vpnservice.example/v1/";
 
     private readonly HttpClient _httpClient;
     private readonly AccountService _accountService;
