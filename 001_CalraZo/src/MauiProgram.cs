@@ -33,7 +33,11 @@ public static class MauiProgram
         builder.Services.AddSingleton<IVlessService, WindowsVlessService>();
 #endif
         builder.Services.AddSingleton<IVpnConnectService, WindowsVpnConnectService>();
+#if WINDOWS
+        builder.Services.AddSingleton<ITrayIconService, WinUI.WindowsTrayIconService>();
+#else
         builder.Services.AddSingleton<ITrayIconService, NullTrayIconService>();
+#endif
 #if !WINDOWS
         builder.Services.AddSingleton<IElevationService, NullElevationService>();
 #endif

@@ -5,6 +5,7 @@ using Microsoft.Maui.Platform;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Dispatching;
 using CalraZo.Services;
+using GhostMode.Core;
 using System;
 
 // To learn more about WinUI, the WinUI project structure,
