@@ -38,7 +38,8 @@ public static class VpnApiServer
         var data = JsonSerializer.Deserialize<ApiData>(File.ReadAllText(dataFile), JsonSerializerOptions.Web)!;
         var lifetime = TimeSpan.FromSeconds(app.Configuration.GetValue("TokenLifetimeSeconds", 3600));
         var bearers = new ConcurrentDictionary<string, Session>();
-        var refreshTokens = new ConcurrentDictionary<string, UserData>();
+        // Each refresh token knows the bearer token issued with it.
+        var refreshTokens = new ConcurrentDictionary<string, (UserData User, string Bearer)>();
 
         IResult Issue(UserData user)
         {
@@ -46,7 +47,7 @@ public static class VpnApiServer
             var refresh = NewToken();
             var expiry = DateTime.UtcNow + lifetime;
             bearers[bearer] = new Session(user, expiry);
-            refreshTokens[refresh] = user;
+            refreshTokens[refresh] = (user, bearer);
             return Ok(new { bearerToken = bearer, bearerExpiry = expiry, refreshToken = refresh });
         }
 
@@ -68,11 +69,15 @@ public static class VpnApiServer
                 ? Issue(user)
                 : Fail(StatusCodes.Status401Unauthorized, "Invalid email or password."));
 
-        // A refresh token is taken out as it is used, so it works once.
+        // A refresh token is taken out as it is used, so it works once, and the session it renews
+        // ends with it: the bearer token issued beside it stops working too.
         api.MapPost("/authentication/refresh-token", (RefreshRequest body) =>
-            body.RefreshToken is not null && refreshTokens.TryRemove(body.RefreshToken, out var user)
-                ? Issue(user)
-                : Fail(StatusCodes.Status401Unauthorized, "The refresh token is not valid."));
+        {
+            if (body.RefreshToken is null || !refreshTokens.TryRemove(body.RefreshToken, out var session))
+                return Fail(StatusCodes.Status401Unauthorized, "The refresh token is not valid.");
+            bearers.TryRemove(session.Bearer, out _);
+            return Issue(session.User);
+        });
 
         api.MapGet("/virtualPrivateNetworks/mobile", (HttpRequest request) =>
             SignedIn(request) is { } user
