@@ -93,7 +93,7 @@ public class AccountService
 
     public async Task<int> GetSelectedProtocolAsync()
     {
-        var raw = await SecureStorage.GetAsync(SelectedProtocolKey);
+        var raw = await SecureGetAsync(SelectedProtocolKey);
         return int.TryParse(raw, out var value) ? value : 0; // default: IKEv2
     }
 

@@ -22,8 +22,9 @@ public class VlessService : IVlessService
     {
         try
         {
-            await Launcher.OpenAsync("shadowrocket://");
-            return VlessLaunchResult.Launched;
+            return await Launcher.OpenAsync("shadowrocket://")
+                ? VlessLaunchResult.Launched
+                : VlessLaunchResult.NoClientInstalled;
         }
         catch
         {
