@@ -33,11 +33,11 @@ public class WindowsVpnConnectService : IVpnConnectService
         {
             // Recreate from scratch each connect so the EAP config always matches current settings.
             await RunPowerShellAsync(
-                "Remove-VpnConnection -Name 'RalteRio Client' -Force -ErrorAction SilentlyContinue");
+                $"Remove-VpnConnection -Name '{ProfileName}' -Force -ErrorAction SilentlyContinue");
 
             string script =
                 $"$ErrorActionPreference = 'Stop'; " +
-                $"try {{ $eap = New-EapConfiguration; Add-VpnConnection -Name 'RalteRio Client' -ServerAddress '{serverAddress}' -TunnelType Ikev2 -AuthenticationMethod Eap -EapConfigXmlStream $eap.EapConfigXmlStream -EncryptionLevel Required -RememberCredential -Force | Out-Null; Write-Output $eap.EapConfigXmlStream.OuterXml }} catch {{ exit 1 }}";
+                $"try {{ $eap = New-EapConfiguration; Add-VpnConnection -Name '{ProfileName}' -ServerAddress '{serverAddress}' -TunnelType Ikev2 -AuthenticationMethod Eap -EapConfigXmlStream $eap.EapConfigXmlStream -EncryptionLevel Required -RememberCredential -Force | Out-Null; Write-Output $eap.EapConfigXmlStream.OuterXml }} catch {{ exit 1 }}";
 
             // The script's only stdout is the EAP config XML, which is why Add-VpnConnection
             // output goes to Out-Null. That XML is handed to the credential store below.
@@ -74,7 +74,7 @@ public class WindowsVpnConnectService : IVpnConnectService
         {
             // The exit code is not checked. The preference is removed whenever rasdial runs
             // without throwing.
-            await RunAsync("rasdial", $"{ProfileName}", "/disconnect");
+            await RunAsync("rasdial", ProfileName, "/disconnect");
             Microsoft.Maui.Storage.Preferences.Remove(ConnectedServerPrefKey);
         }
         catch { }
