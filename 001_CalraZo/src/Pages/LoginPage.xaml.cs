@@ -76,7 +76,7 @@ public partial class LoginPage : ContentPage
                 var window = Application.Current!.Windows[0];
                 var shell = _serviceProvider.GetRequiredService<MainAppShell>();
                 window.Page = shell;
-                return (Page)shell;
+                return shell;
             });
         }
         catch

@@ -45,8 +45,7 @@ internal static class RasEapCredentials
         var docUnknown = Marshal.GetIUnknownForObject(comXmlDoc);
         try
         {
-            var iid = IID_IXMLDOMNode;
-            var hr = Marshal.QueryInterface(docUnknown, in iid, out var nodePtr);
+            var hr = Marshal.QueryInterface(docUnknown, in IID_IXMLDOMNode, out var nodePtr);
             // A failed query leaves no reference to release, so throwing here leaks nothing.
             if (hr != 0 || nodePtr == IntPtr.Zero)
                 throw new InvalidOperationException($"QueryInterface for IXMLDOMNode failed (hr=0x{hr:X8}).");

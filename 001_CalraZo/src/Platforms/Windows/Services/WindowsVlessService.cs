@@ -19,7 +19,7 @@ public class WindowsVlessService(ApiClient apiClient, XrayWindowsService xray) :
     /// True while the node id of the last successful launch is stored. It does not check whether
     /// the tunnel is still up.
     /// </summary>
-    public bool IsRunning => !string.IsNullOrEmpty(Microsoft.Maui.Storage.Preferences.Get(ConnectedNodePrefKey, (string?)null));
+    public bool IsRunning => !string.IsNullOrEmpty(Microsoft.Maui.Storage.Preferences.Get(ConnectedNodePrefKey, null));
 
     public async Task<VlessLaunchResult> LaunchAsync(string vpnId)
     {
