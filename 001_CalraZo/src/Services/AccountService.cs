@@ -1,5 +1,6 @@
 using GhostMode.Core;
 using Microsoft.Maui.Storage;
+using PRIDALIN.RalteRio.Enums;
 
 namespace CalraZo.Services;
 
@@ -94,7 +95,7 @@ public class AccountService
     public async Task<int> GetSelectedProtocolAsync()
     {
         var raw = await SecureGetAsync(SelectedProtocolKey);
-        return int.TryParse(raw, out var value) ? value : 0; // default: IKEv2
+        return int.TryParse(raw, out var value) ? value : (int)VpnProtocolEnum.IKEv2;
     }
 
     /// <summary>
